@@ -65,6 +65,16 @@ namespace NetFwTypeLib
 	}
 
 	/// <summary>
+	/// The base rule interface; its members are not called here, so none is declared.
+	/// </summary>
+	[ComImport]
+	[Guid("AF230D27-BABA-4E42-ACED-F524F22CFCE2")]
+	[TypeIdentifier]
+	public interface INetFwRule
+	{
+	}
+
+	/// <summary>
 	/// INetFwRule2 extends INetFwRule, and only the members this tool uses are declared on it.
 	/// </summary>
 	[ComImport]

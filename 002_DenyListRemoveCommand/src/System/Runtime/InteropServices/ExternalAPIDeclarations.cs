@@ -95,6 +95,21 @@ namespace System.Runtime.CompilerServices
     sealed class ModuleInitializerAttribute : Attribute
     {
     }
+
+    /// <summary>
+    /// Lets the compiler pass the text of another parameter's argument, as Guard does for
+    /// paramName.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Parameter, AllowMultiple = false, Inherited = false)]
+    sealed class CallerArgumentExpressionAttribute : Attribute
+    {
+        public CallerArgumentExpressionAttribute(string parameterName)
+        {
+            ParameterName = parameterName;
+        }
+
+        public string ParameterName { get; }
+    }
 }
 
 namespace System.Runtime.CompilerServices
@@ -132,6 +147,14 @@ namespace System.Diagnostics.CodeAnalysis
     /// do not need to set any required members themselves.</summary>
     [AttributeUsage(AttributeTargets.Constructor, AllowMultiple = false, Inherited = false)]
     sealed class SetsRequiredMembersAttribute : Attribute
+    {
+    }
+
+    /// <summary>
+    /// Specifies that an output is not null even if the corresponding type allows it.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Parameter | AttributeTargets.Property | AttributeTargets.ReturnValue, Inherited = false)]
+    sealed class NotNullAttribute : Attribute
     {
     }
 }

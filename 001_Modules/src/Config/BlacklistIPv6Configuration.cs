@@ -1,0 +1,13 @@
+using System.Runtime.InteropServices;
+
+namespace Config
+{
+    /// <summary>
+    /// The blacklist_ipv6 table lives in the shared database file.
+    /// </summary>
+    [ComVisible(true)]
+    public static class BlacklistIPv6Configuration
+    {
+        public static string FilePath => SettingsConfiguration.FilePath;
+    }
+}

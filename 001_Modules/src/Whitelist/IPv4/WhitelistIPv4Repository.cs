@@ -262,14 +262,10 @@ namespace Modules.Whitelist.IPv4
                 {
                     using (var command =
                            new SQLiteCommand(
-                               "SELECT * FROM whitelist_ipv4 WHERE whitelist_source_id = @whitelist_source_id AND enabled = 1 AND ip_address IN (SELECT ip_address FROM blacklist_ipv4 WHERE blacklist_source_id = @blacklist_source_id) ORDER BY updated_at DESC LIMIT 1",
+                               "SELECT * FROM whitelist_ipv4 WHERE whitelist_source_id = @whitelist_source_id AND enabled = 1 AND ip_address IN (SELECT ip_address FROM blacklist_ipv4 WHERE enabled = 1) ORDER BY updated_at DESC LIMIT 1",
                                connection))
                     {
                         command.Parameters.AddWithValue("@whitelist_source_id", sourceId);
-                        // The same id is bound to both the whitelist source and the blacklist
-                        // source parameter, so only blacklist rows whose blacklist_source_id
-                        // equals this number are compared.
-                        command.Parameters.AddWithValue("@blacklist_source_id", sourceId);
                         using (var reader = command.ExecuteReader())
                         {
                             return !reader.Read() ? null : CreateModelFromReader(reader);
@@ -625,13 +621,10 @@ namespace Modules.Whitelist.IPv4
                 using (var connection = CreateAndOpenConnection(Config.WhitelistIPv4Configuration.FilePath))
                 {
                     using (var command = new SQLiteCommand(
-                               "SELECT COUNT(*) FROM whitelist_ipv4 WHERE whitelist_source_id = @whitelist_source_id AND enabled = 1 AND ip_address IN (SELECT ip_address FROM blacklist_ipv4 WHERE blacklist_source_id = @blacklist_source_id)",
+                               "SELECT COUNT(*) FROM whitelist_ipv4 WHERE whitelist_source_id = @whitelist_source_id AND enabled = 1 AND ip_address IN (SELECT ip_address FROM blacklist_ipv4 WHERE enabled = 1)",
                                connection))
                     {
                         command.Parameters.AddWithValue("@whitelist_source_id", sourceId);
-                        // The same id is bound to both the whitelist and blacklist source
-                        // parameters, as in GetRecentMatchedBlacklist.
-                        command.Parameters.AddWithValue("@blacklist_source_id", sourceId);
                         return Convert.ToInt32(command.ExecuteScalar());
                     }
                 }

@@ -495,7 +495,7 @@ namespace Modules.Whitelist.IPv6
                             {
                                 if (!ip.StartsWith("#"))
                                 {
-                                    ipAddressParam.Value = ip;
+                                    ipAddressParam.Value = ip.Trim();
                                     command.ExecuteNonQuery();
                                     count++;
                                 }

@@ -78,8 +78,9 @@ namespace Modules.Sources
                 }
                 else if (commentNonIp)
                 {
-                    ipv4.Add("# " + line);
-                    ipv6.Add("# " + line);
+                    var comment = line.StartsWith("#") ? line : "# " + line;
+                    ipv4.Add(comment);
+                    ipv6.Add(comment);
                 }
             }
 

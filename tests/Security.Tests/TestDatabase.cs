@@ -51,5 +51,15 @@ namespace Security.Tests
             repository.UpdateLatestSync(source);
             return source;
         }
+
+        /// <summary>
+        /// A local whitelist source made from lines, as a caller makes one.
+        /// </summary>
+        protected static WhitelistSourceModel CreateWhitelistSource(string name, params string[] lines)
+        {
+            var model = WhitelistSourcesCreateCommand.PrepareWhitelistSourceFile(name, "test whitelist", lines,
+                WhitelistSourceModel.GroupDefault, WhitelistSourceModel.TypeLocal, WhitelistSourceModel.TagDefault, true);
+            return new WhitelistSourcesRepository().Create(model);
+        }
     }
 }

@@ -36,7 +36,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void PagesStartAtOneAndThePageCountRoundsUp()
+        public void SourcesArePagedFromOneUpdatedAndDeleted()
         {
             for (var i = 1; i <= 5; i++)
             {
@@ -48,6 +48,14 @@ namespace Security.Tests
             Assert.Equal("source 5", Assert.Single(_sources.GetPaginate(3, 2)).Name);
             Assert.Equal(2, _sources.GetActive(10).Count);
             Assert.Equal(3, _sources.GetInactive(10).Count);
+
+            var first = _sources.GetPaginate()[0];
+            first.Enabled = true;
+            Assert.True(_sources.Update(first));
+            Assert.Equal(3, _sources.GetActive(10).Count);
+            Assert.True(_sources.Delete(first.Id));
+            Assert.Null(_sources.FindById(first.Id));
+            Assert.Equal(4, _sources.Count());
         }
     }
 }

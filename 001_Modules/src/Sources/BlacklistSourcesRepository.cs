@@ -70,7 +70,7 @@ namespace Modules.Sources
                 throw new BlacklistSourcesModelException(BlacklistSourcesModelException.ModelIsInvalid);
             }
             return Execute(
-                "UPDATE blacklist_sources SET source_name = @name, source_value = @value, description = @description, source_type = @type, enabled = @enabled, updated_at = CURRENT_TIMESTAMP WHERE id = @id;",
+                "UPDATE blacklist_sources SET source_name = @name, source_value = @value, description = @description, source_type = @type, enabled = @enabled WHERE id = @id;",
                 ("@name", model.Name ?? string.Empty),
                 ("@value", model.Value ?? string.Empty),
                 ("@description", model.Description ?? string.Empty),
@@ -86,7 +86,7 @@ namespace Modules.Sources
                 throw new BlacklistSourcesModelException(BlacklistSourcesModelException.ModelIsInvalid);
             }
             return Execute(
-                "UPDATE blacklist_sources SET latest_sync = @latestSync, updated_at = CURRENT_TIMESTAMP WHERE id = @id;",
+                "UPDATE blacklist_sources SET latest_sync = @latestSync WHERE id = @id;",
                 ("@latestSync", model.LatestSync ?? string.Empty),
                 ("@id", model.Id));
         }

@@ -13,7 +13,6 @@ namespace Modules.Sources
         public const string FileWasNotCreated = "File was not created";
         public const string FileDoesNotExist = "File does not exist";
         public const string ModelIsInvalid = "Model is invalid";
-        public const string TableDoesNotExist = "Table does not exist";
 
         public BlacklistSourcesModelException(
           string message,

@@ -69,5 +69,27 @@ namespace Security.Tests
             var import = new BlacklistImportService(_ipv4, _ipv6, downloader);
             Assert.Throws<BlacklistSourcesModelException>(() => import.ImportIpv4FromBlacklistSource(unknown));
         }
+
+        [Fact]
+        public void AFileImportDisablesTheSourcesEarlierEntriesThenReadsTheFile()
+        {
+            var source = CreateSyncedSource("file");
+            var import = new BlacklistImportService(_ipv4, _ipv6, new BlacklistDownloader(_client));
+            var file = Path.Combine(DataDirectory, "list.txt");
+            File.WriteAllLines(file, new[] { "12.0.0.1", "# skipped", "12.0.0.2" });
+
+            Assert.Equal(2, import.ImportIpv4FromFile(file, source.Id));
+            Assert.Equal(new[] { "12.0.0.1", "12.0.0.2" }, _ipv4.GetActiveByBlacklistSourceId(1, 10, source.Id).Select(m => m.IpAddress).OrderBy(ip => ip));
+
+            File.WriteAllLines(file, new[] { "12.0.0.2" });
+            Assert.Equal(1, import.ImportIpv4FromFile(file, source.Id));
+            Assert.Equal("12.0.0.2", Assert.Single(_ipv4.GetActiveByBlacklistSourceId(1, 10, source.Id)).IpAddress);
+
+            File.WriteAllLines(file, new[] { "2001:db8::1" });
+            Assert.Equal(1, import.ImportIpv6FromFile(file, source.Id));
+            File.WriteAllLines(file, new[] { "2001:db8::2" });
+            Assert.Equal(1, import.ImportIpv6FromFile(file, source.Id));
+            Assert.Equal("2001:db8::2", Assert.Single(_ipv6.GetActiveByBlacklistSourceId(1, 10, source.Id)).IpAddress);
+        }
     }
 }

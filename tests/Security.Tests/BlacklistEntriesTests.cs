@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Modules.Blacklist.IPv4;
 using Modules.Blacklist.IPv6;
@@ -70,6 +71,33 @@ namespace Security.Tests
 
             Assert.Equal(3, _ipv4.DeleteByBlacklistSourceId(source.Id));
             Assert.Equal(1, _ipv4.CountAll());
+        }
+
+        [Fact]
+        public void StoredUpdateTimesAreReadAsUtcInAnyLocalZone()
+        {
+            var source = CreateSyncedSource("feed");
+            var whitelist = CreateWhitelistSource("mine", "unused");
+            _ipv4.BulkCreate(new[] { "1.2.3.4" }, source.Id);
+            _ipv6.BulkCreate(new[] { "2001:db8::1" }, source.Id);
+            new WhitelistIPv4Repository().BulkCreate(new[] { "5.6.7.8" }, whitelist.Id);
+            new WhitelistIPv6Repository().BulkCreate(new[] { "2001:db8::2" }, whitelist.Id);
+
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                Assert.InRange(_ipv4.GetByBlacklistSourceId(1, 10, source.Id).Single().GetUpdatedTimestamp(), now - 60, now);
+                Assert.InRange(_ipv6.GetByBlacklistSourceId(1, 10, source.Id).Single().GetUpdatedTimestamp(), now - 60, now);
+                Assert.InRange(new WhitelistIPv4Repository().GetBySourceId(1, 10, whitelist.Id).Single().GetUpdatedTimestamp(), now - 60, now);
+                Assert.InRange(new WhitelistIPv6Repository().GetBySourceId(1, 10, whitelist.Id).Single().GetUpdatedTimestamp(), now - 60, now);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", null);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using Modules.Sources;
 using System;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using static Modules.Helpers.DateTimeHelper;
 using static Modules.Helpers.IpHelper;
@@ -81,8 +82,8 @@ public class BlacklistIPv4Model
     public long GetUpdatedTimestamp()
     {
         // An empty or null UpdatedAt gives 0, not an exception; a non-empty value that
-        // DateTimeOffset cannot parse still throws FormatException.
-        return !string.IsNullOrEmpty(UpdatedAt) ? DateTimeOffset.Parse(UpdatedAt).ToUnixTimeSeconds() : 0;
+        // DateTimeOffset cannot parse still throws FormatException. Text without a zone is UTC.
+        return !string.IsNullOrEmpty(UpdatedAt) ? DateTimeOffset.Parse(UpdatedAt, null, DateTimeStyles.AssumeUniversal).ToUnixTimeSeconds() : 0;
     }
 
     public string FormattedUpdatedAt

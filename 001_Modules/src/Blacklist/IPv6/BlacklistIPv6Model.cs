@@ -1,6 +1,7 @@
 using Modules.Helpers;
 using Modules.Sources;
 using System;
+using System.Globalization;
 using System.Runtime.InteropServices;
 
 namespace Modules.Blacklist.IPv6
@@ -75,9 +76,9 @@ namespace Modules.Blacklist.IPv6
         /// <returns>The timestamp of the last update.</returns>
         public long GetUpdatedTimestamp()
         {
-            // Parses UpdatedAt to Unix seconds; empty or null gives 0, and a non-date string
-            // throws FormatException.
-            return !string.IsNullOrEmpty(UpdatedAt) ? DateTimeOffset.Parse(UpdatedAt).ToUnixTimeSeconds() : 0;
+            // Parses UpdatedAt, UTC when it has no zone, to Unix seconds; empty or null gives 0,
+            // and a non-date string throws FormatException.
+            return !string.IsNullOrEmpty(UpdatedAt) ? DateTimeOffset.Parse(UpdatedAt, null, DateTimeStyles.AssumeUniversal).ToUnixTimeSeconds() : 0;
         }
 
         /// <summary>

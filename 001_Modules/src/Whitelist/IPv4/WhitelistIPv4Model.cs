@@ -1,6 +1,7 @@
 using Modules.Helpers;
 using Modules.Whitelist.Sources;
 using System;
+using System.Globalization;
 
 namespace Modules.Whitelist.IPv4
 {
@@ -100,11 +101,11 @@ namespace Modules.Whitelist.IPv4
         public long GetUpdatedTimestamp()
         {
             // Returns 0 when UpdatedAt is null or empty. A non-empty string that DateTimeOffset
-            // cannot parse throws FormatException. A string with no offset is read as local time.
+            // cannot parse throws FormatException. A string with no offset is read as UTC.
             if (!String.IsNullOrEmpty(UpdatedAt))
             {
                 // should transform the updated at date time to timestamp
-                return DateTimeOffset.Parse(UpdatedAt).ToUnixTimeSeconds();
+                return DateTimeOffset.Parse(UpdatedAt, null, DateTimeStyles.AssumeUniversal).ToUnixTimeSeconds();
             }
 
             return 0;

@@ -1,6 +1,7 @@
 using Modules.Helpers;
 using Modules.Whitelist.Sources;
 using System;
+using System.Globalization;
 using System.Runtime.InteropServices;
 
 namespace Modules.Whitelist.IPv6
@@ -109,9 +110,9 @@ namespace Modules.Whitelist.IPv6
         {
             if (!string.IsNullOrEmpty(UpdatedAt))
             {
-                // Text without a zone is read as local time; a value that is not a date throws
+                // Text without a zone is read as UTC; a value that is not a date throws
                 // FormatException.
-                return DateTimeOffset.Parse(UpdatedAt).ToUnixTimeSeconds();
+                return DateTimeOffset.Parse(UpdatedAt, null, DateTimeStyles.AssumeUniversal).ToUnixTimeSeconds();
             }
             // 0 stands for no UpdatedAt, for a model not yet read back from the database.
             return 0;

@@ -39,8 +39,11 @@ namespace NetFwTypeLib
 	public interface INetFwRules : System.Collections.IEnumerable
 	{
 		/// <summary>
-		/// Only Add is declared, and the collection can be enumerated through IEnumerable.
+		/// Only Add is declared, after a gap for the Count slot before it, and the collection can be
+		/// enumerated through IEnumerable.
 		/// </summary>
+		void _VtblGap1_1();
+
 		[DispId(2)]
 		[MethodImpl(MethodImplOptions.InternalCall)]
 		void Add([In][MarshalAs(UnmanagedType.Interface)] INetFwRule rule);
@@ -52,8 +55,11 @@ namespace NetFwTypeLib
 	public interface INetFwPolicy2
 	{
 		/// <summary>
-		/// Only the Rules property of the policy object is declared.
+		/// Only the Rules property of the policy object is declared, after a gap for the eleven
+		/// slots of the properties before it.
 		/// </summary>
+		void _VtblGap1_11();
+
 		[DispId(7)]
 		INetFwRules Rules
 		{
@@ -75,7 +81,8 @@ namespace NetFwTypeLib
 	}
 
 	/// <summary>
-	/// INetFwRule2 extends INetFwRule, and only the members this tool uses are declared on it.
+	/// INetFwRule2 extends INetFwRule, and only the members this tool uses are declared on it; the
+	/// gaps keep the slots of the properties left out between them.
 	/// </summary>
 	[ComImport]
 	[Guid("9C27C8DA-189B-4DDE-89F7-8B39A316782C")]
@@ -96,6 +103,8 @@ namespace NetFwTypeLib
 			set;
 		}
 
+		void _VtblGap1_6();
+
 		[DispId(5)]
 		int Protocol
 		{
@@ -107,6 +116,8 @@ namespace NetFwTypeLib
 			[MethodImpl(MethodImplOptions.InternalCall)]
 			set;
 		}
+
+		void _VtblGap2_6();
 
 		/// <summary>
 		/// The string is marshalled as a BSTR.
@@ -125,6 +136,8 @@ namespace NetFwTypeLib
 			set;
 		}
 
+		void _VtblGap3_2();
+
 		[DispId(11)]
 		NET_FW_RULE_DIRECTION_ Direction
 		{
@@ -137,6 +150,8 @@ namespace NetFwTypeLib
 			set;
 		}
 
+		void _VtblGap4_4();
+
 		[DispId(14)]
 		bool Enabled
 		{
@@ -148,6 +163,8 @@ namespace NetFwTypeLib
 			[MethodImpl(MethodImplOptions.InternalCall)]
 			set;
 		}
+
+		void _VtblGap5_6();
 
 		/// <summary>
 		/// Takes the NET_FW_ACTION_ enum values defined above.

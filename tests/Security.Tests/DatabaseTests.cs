@@ -56,6 +56,14 @@ namespace Security.Tests
             Assert.True(SqliteHelper.ValidateFileIsSqLiteDatabaseWithCorrectSchemaAndData(database, "blacklist_ipv4"));
             Assert.True(SqliteHelper.ValidateFileIsSqLiteDatabaseWithCorrectSchemaAndDataAndDataIsNotCorrupted(database, "blacklist_ipv4"));
             Assert.ThrowsAny<SQLiteException>(() => SqliteHelper.ValidateFileIsSqLiteDatabaseWithCorrectSchema(database, "settings"));
+
+            var text = Path.Combine(DataDirectory, "notes.txt");
+            File.WriteAllText(text, "not a database, only some text that is long enough to fill a header");
+            Assert.ThrowsAny<SQLiteException>(() => SqliteHelper.ValidateFileIsSqLiteDatabase(text));
+            var missing = Path.Combine(DataDirectory, "missing.db");
+            Assert.ThrowsAny<SQLiteException>(() => SqliteHelper.ValidateFileIsSqLiteDatabase(missing));
+            Assert.ThrowsAny<SQLiteException>(() => SqliteHelper.ValidateFileIsSqLiteDatabaseWithCorrectSchema(missing, "blacklist_ipv4"));
+            Assert.False(File.Exists(missing));
         }
 
         [Fact]

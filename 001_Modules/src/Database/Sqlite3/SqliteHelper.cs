@@ -11,9 +11,10 @@ namespace Modules.Database.Sqlite3
 
         public const string QuerySelectValue = "SELECT {0} FROM {1} WHERE {2} = '{3}';";
 
-        public static SQLiteConnection CreateAndOpenConnection(string filePath)
+        public static SQLiteConnection CreateAndOpenConnection(string filePath, bool failIfMissing = false)
         {
-            var connection = new SQLiteConnection(string.Format(DataSource, filePath));
+            // Without failIfMissing, a missing file is created as an empty database.
+            var connection = new SQLiteConnection(string.Format(DataSource, filePath) + (failIfMissing ? "FailIfMissing=True;" : ""));
             connection.Open();
             return connection;
         }
@@ -27,15 +28,17 @@ namespace Modules.Database.Sqlite3
 
         public static bool ValidateFileIsSqLiteDatabase(string filePath)
         {
-            // Succeeds only if the connection opens; otherwise the open throws instead of
-            // returning false.
-            using var connection = CreateAndOpenConnection(filePath);
+            // Succeeds only if the file exists, opens and its header reads as a database;
+            // otherwise the open or the read throws instead of returning false.
+            using var connection = CreateAndOpenConnection(filePath, true);
+            using var command = new SQLiteCommand("PRAGMA schema_version;", connection);
+            command.ExecuteScalar();
             return true;
         }
 
         public static bool ValidateFileIsSqLiteDatabaseWithCorrectSchema(string filePath, string table)
         {
-            using var connection = CreateAndOpenConnection(filePath);
+            using var connection = CreateAndOpenConnection(filePath, true);
 
             // The table name is double-quoted and embedded quotes doubled, so it is read as one
             // identifier.
@@ -51,7 +54,7 @@ namespace Modules.Database.Sqlite3
 
         public static bool ValidateFileIsSqLiteDatabaseWithCorrectSchemaAndData(string filePath, string table)
         {
-            using var connection = CreateAndOpenConnection(filePath);
+            using var connection = CreateAndOpenConnection(filePath, true);
 
             var showQuery = "SELECT * FROM " + QuoteIdentifier(table) + ";";
 
@@ -63,7 +66,7 @@ namespace Modules.Database.Sqlite3
 
         public static bool ValidateFileIsSqLiteDatabaseWithCorrectSchemaAndDataAndDataIsNotCorrupted(string filePath, string table)
         {
-            using var connection = CreateAndOpenConnection(filePath);
+            using var connection = CreateAndOpenConnection(filePath, true);
 
             var showQuery = "SELECT * FROM " + QuoteIdentifier(table) + ";";
 

@@ -147,7 +147,10 @@ namespace Modules.Whitelist.Sources
         private static bool ValidateTags(string tags)
         {
             // Split keeps empty parts, so "" or "default," fails, while "default,default" passes.
-            // Null tags throw here.
+            if (tags == null)
+            {
+                return false;
+            }
             List<string> predefinedTags = new List<string>()
             {
                 WhitelistSourceModel.TagDefault

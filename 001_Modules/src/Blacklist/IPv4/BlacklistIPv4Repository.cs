@@ -827,12 +827,16 @@ public class BlacklistIPv4Repository : IBlacklistIPv4Repository
         {
             try
             {
-                // ExecuteNonQuery on this SELECT does not fail just because no row matches, so the
-                // catch only catches query errors, not a missing table.
-                command.ExecuteNonQuery();
+                // No row means no such table; that and a failing query both dispose the
+                // connection and report a missing table.
+                if (command.ExecuteScalar() == null)
+                {
+                    throw new BlacklistIPv4Exception("Table does not exist.");
+                }
             }
             catch (Exception)
             {
+                connection.Dispose();
                 throw new BlacklistIPv4Exception("Table does not exist.");
             }
             return connection;

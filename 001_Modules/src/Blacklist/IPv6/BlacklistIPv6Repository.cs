@@ -1039,16 +1039,19 @@ namespace Modules.Blacklist.IPv6
             connection.Open();
 
             using SQLiteCommand command = new SQLiteCommand(string.Format($"{SelectNameFromTable}", "blacklist_ipv6"), connection);
-            // Only a failure to run the statement throws here; a query that returns no rows runs
-            // without error.
+            // A query that returns no row means no such table.
             try
             {
-                // The selected name is not read, only executed.
-                command.ExecuteNonQuery();
+                if (command.ExecuteScalar() == null)
+                {
+                    throw new BlacklistIPv6Exception("Table does not exist.");
+                }
             }
             catch (Exception)
             {
-                // Any execution error is reported as a missing table.
+                // Any execution error is reported as a missing table, after the connection is
+                // disposed.
+                connection.Dispose();
                 throw new BlacklistIPv6Exception("Table does not exist.");
             }
 

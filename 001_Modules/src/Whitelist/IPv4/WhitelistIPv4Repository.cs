@@ -877,12 +877,16 @@ namespace Modules.Whitelist.IPv4
                 {
                     try
                     {
-                        // ExecuteNonQuery on a SELECT returns no rows to inspect. Only an
-                        // exception thrown by SQLite reaches the catch.
-                        testCommand.ExecuteNonQuery();
+                        // No row means no such table; that and an exception thrown by SQLite
+                        // both dispose the connection in the catch.
+                        if (testCommand.ExecuteScalar() == null)
+                        {
+                            throw new WhitelistIPv4Exception("Table does not exist.");
+                        }
                     }
                     catch (Exception)
                     {
+                        connection.Dispose();
                         throw new WhitelistIPv4Exception("Table does not exist.");
                     }
 

@@ -816,13 +816,16 @@ namespace Modules.Whitelist.IPv6
             {
                 try
                 {
-                    // The query is run with ExecuteNonQuery, so its result is discarded. A missing
-                    // table returns no rows rather than throwing, and the catch only triggers on
-                    // an error in the query itself.
-                    command.ExecuteNonQuery();
+                    // A missing table returns no row rather than throwing, so no row is reported
+                    // here, and the catch disposes the connection.
+                    if (command.ExecuteScalar() == null)
+                    {
+                        throw new WhitelistIPv6Exception("Table does not exist.");
+                    }
                 }
                 catch (Exception)
                 {
+                    connection.Dispose();
                     throw new WhitelistIPv6Exception("Table does not exist.");
                 }
 

@@ -380,14 +380,17 @@ namespace Modules.Whitelist.Sources
             {
                 try
                 {
-                    // A SELECT on sqlite_master succeeds whether or not the table exists, so this
-                    // catch only wraps errors such as an unreadable file.
-                    command.ExecuteNonQuery();
+                    // A SELECT on sqlite_master succeeds whether or not the table exists, so no
+                    // row is what tells of a missing table.
+                    if (command.ExecuteScalar() == null)
+                    {
+                        throw new WhitelistSourcesException("Table does not exist", filePath, "whitelist_sources", typeof(WhitelistSourcesRepository).ToString(), null);
+                    }
                 }
                 catch (Exception exception)
                 {
-                    // On that path the opened connection is not disposed before the exception
-                    // leaves.
+                    // The opened connection is disposed before the exception leaves.
+                    connection.Dispose();
                     throw new WhitelistSourcesException("Table does not exist", filePath, "whitelist_sources", typeof(WhitelistSourcesRepository).ToString(), exception);
                 }
                 return connection;

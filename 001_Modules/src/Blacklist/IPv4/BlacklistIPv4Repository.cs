@@ -357,8 +357,7 @@ public class BlacklistIPv4Repository : IBlacklistIPv4Repository
     }
 
     /// <summary>
-    /// Returns the number of rows deleted; a database error returns 0, the same as a source with no
-    /// rows.
+    /// Returns the number of rows deleted; a database error throws.
     /// </summary>
     public int DeleteByBlacklistSourceId(long blacklistSourceId)
     {
@@ -377,7 +376,7 @@ public class BlacklistIPv4Repository : IBlacklistIPv4Repository
                 }
                 catch (Exception)
                 {
-                    return 0;
+                    throw new BlacklistIPv4Exception("Failed to delete by blacklist source ID.");
                 }
             }
         }
@@ -574,8 +573,8 @@ public class BlacklistIPv4Repository : IBlacklistIPv4Repository
     }
 
     /// <summary>
-    /// Rows are kept and only their enabled flag is cleared; returns the number of rows changed, or
-    /// 0 on a database error.
+    /// Rows are kept and only their enabled flag is cleared; returns the number of rows changed, and
+    /// a database error throws.
     /// </summary>
     public int DisableByBlacklistSourceId(long blacklistSourceId)
     {
@@ -594,7 +593,7 @@ public class BlacklistIPv4Repository : IBlacklistIPv4Repository
                 }
                 catch (Exception)
                 {
-                    return 0;
+                    throw new BlacklistIPv4Exception("Failed to disable by blacklist source ID.");
                 }
             }
         }

@@ -824,7 +824,7 @@ namespace Modules.Blacklist.IPv6
         /// </summary>
         /// <param name="blacklistSourceId">The ID of the blacklist source to disable.</param>
         /// <returns>
-        /// The number of rows disabled, or 0 if the update failed.
+        /// The number of rows disabled; a failed update throws.
         /// </returns>
         public int DisableByBlacklistSourceId(long blacklistSourceId)
         {
@@ -838,7 +838,7 @@ namespace Modules.Blacklist.IPv6
             using SQLiteCommand command = new SQLiteCommand("UPDATE blacklist_ipv6 SET enabled = 0 WHERE blacklist_source_id = @blacklist_source_id", connection);
             // Rows are disabled, not deleted, so counts that ignore enabled still include them.
             command.Parameters.AddWithValue("@blacklist_source_id", blacklistSourceId);
-            // A database error is reported as 0, which cannot be told apart from "no rows".
+            // A database error throws, so it cannot be taken for "no rows".
             try
             {
                 // Returns the number of rows matched, including rows that were already disabled.
@@ -846,8 +846,7 @@ namespace Modules.Blacklist.IPv6
             }
             catch (Exception)
             {
-                // Also returned when the update failed.
-                return 0;
+                throw new BlacklistIPv6Exception("Failed to disable by blacklist source ID.");
             }
         }
 
@@ -888,7 +887,7 @@ namespace Modules.Blacklist.IPv6
         /// </summary>
         /// <param name="blacklistSourceId">The ID of the blacklist source to delete.</param>
         /// <returns>
-        /// The number of rows deleted, or 0 if the deletion failed.
+        /// The number of rows deleted; a failed deletion throws.
         /// </returns>
         public int DeleteByBlacklistSourceId(long blacklistSourceId)
         {
@@ -903,7 +902,7 @@ namespace Modules.Blacklist.IPv6
             using SQLiteCommand command = new SQLiteCommand("DELETE FROM blacklist_ipv6 WHERE blacklist_source_id = @blacklist_source_id", connection);
             // Removes every row of the source, enabled or not.
             command.Parameters.AddWithValue("@blacklist_source_id", blacklistSourceId);
-            // Errors are reported as 0.
+            // Errors throw.
             try
             {
                 // The number of rows actually deleted.
@@ -911,8 +910,7 @@ namespace Modules.Blacklist.IPv6
             }
             catch (Exception)
             {
-                // Indistinguishable from a source that had no rows.
-                return 0;
+                throw new BlacklistIPv6Exception("Failed to delete by blacklist source ID.");
             }
         }
 

@@ -342,9 +342,7 @@ namespace Modules.Whitelist.IPv4
                         }
                         catch (Exception)
                         {
-                            // Database errors are reported as 0, the same value as a source with
-                            // no rows, so callers cannot tell the two apart.
-                            return 0;
+                            throw new WhitelistIPv4Exception("Failed to delete by source ID.");
                         }
                     }
                 }
@@ -463,9 +461,7 @@ namespace Modules.Whitelist.IPv4
                         }
                         catch (Exception)
                         {
-                            // As with DeleteBySourceId, a failure and a source with no rows both
-                            // return 0.
-                            return 0;
+                            throw new WhitelistIPv4Exception("Failed to disable by source ID.");
                         }
                     }
                 }

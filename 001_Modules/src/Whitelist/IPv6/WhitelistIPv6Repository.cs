@@ -578,13 +578,12 @@ namespace Modules.Whitelist.IPv6
                     command.Parameters.AddWithValue("@whitelist_source_id", whitelistSourceId);
                     try
                     {
-                        // Returns the number of rows removed. A database error also shows up as 0,
-                        // the same as a source with no rows.
+                        // Returns the number of rows removed; a database error throws.
                         return command.ExecuteNonQuery();
                     }
                     catch (Exception)
                     {
-                        return 0;
+                        throw new WhitelistIPv6Exception("Failed to delete by source ID.");
                     }
                 }
             }
@@ -694,7 +693,7 @@ namespace Modules.Whitelist.IPv6
                     }
                     catch (Exception)
                     {
-                        return 0;
+                        throw new WhitelistIPv6Exception("Failed to disable by source ID.");
                     }
                 }
             }

@@ -83,6 +83,7 @@ namespace Security.Tests
             new WhitelistIPv4Repository().BulkCreate(new[] { "5.6.7.8" }, whitelist.Id);
             new WhitelistIPv6Repository().BulkCreate(new[] { "2001:db8::2" }, whitelist.Id);
 
+            var zone = Environment.GetEnvironmentVariable("TZ");
             Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
             TimeZoneInfo.ClearCachedData();
             try
@@ -95,7 +96,7 @@ namespace Security.Tests
             }
             finally
             {
-                Environment.SetEnvironmentVariable("TZ", null);
+                Environment.SetEnvironmentVariable("TZ", zone);
                 TimeZoneInfo.ClearCachedData();
             }
         }

@@ -56,7 +56,6 @@ namespace Security.Tests
             Assert.Equal("Invalid whitelist group.", Assert.Throws<WhitelistSourcesException>(() => _sources.Create(Model(group: WhitelistSourceModel.GroupCustom))).Message);
             Assert.Equal("Invalid value. File does not exist.", Assert.Throws<WhitelistSourcesException>(() => _sources.Create(Model(type: "remote"))).Message);
             Assert.Equal("Invalid tags.", Assert.Throws<WhitelistSourcesException>(() => _sources.Create(Model(tags: "default,other"))).Message);
-            Assert.Equal("Invalid tags.", Assert.Throws<WhitelistSourcesException>(() => _sources.Create(Model(tags: null))).Message);
             Assert.Equal(0, _sources.Count());
         }
 

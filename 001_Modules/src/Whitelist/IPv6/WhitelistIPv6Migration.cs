@@ -35,7 +35,7 @@ namespace Modules.Whitelist.IPv6
                 connection.Close();
                 if (!File.Exists(filePath))
                 {
-                    throw new WhitelistIPv6Exception("File was not created", filePath, null, null, null);
+                    throw new WhitelistIPv6Exception(WhitelistIPv6Exception.FileWasNotCreated, filePath);
                 }
                 return true;
             }
@@ -92,7 +92,7 @@ namespace Modules.Whitelist.IPv6
         {
             SQLiteCommand command = connection.CreateCommand();
             // The table name is formatted straight into the SQL, so only fixed names are passed.
-            command.CommandText = string.Format(commandText, (object)table);
+            command.CommandText = string.Format(commandText, table);
             return command;
         }
 
@@ -104,7 +104,7 @@ namespace Modules.Whitelist.IPv6
         {
             // Unlike the sources repository, this does not check that the file exists, because
             // migration needs SQLite to create it.
-            SQLiteConnection connection = new SQLiteConnection(string.Format("Data Source={0};Version=3;", filePath));
+            SQLiteConnection connection = new SQLiteConnection(string.Format(DataSource, filePath));
             connection.Open();
             return connection;
         }

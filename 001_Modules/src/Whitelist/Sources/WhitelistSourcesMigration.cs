@@ -28,7 +28,7 @@ namespace Modules.Whitelist.Sources
                 connection.Close();
                 if (!File.Exists(filePath))
                 {
-                    throw new WhitelistSourcesException("File was not created", filePath, null, null, null);
+                    throw new WhitelistSourcesException(WhitelistSourcesException.FileWasNotCreated, filePath);
                 }
                 return true;
             }
@@ -73,13 +73,13 @@ namespace Modules.Whitelist.Sources
             SQLiteCommand command = connection.CreateCommand();
             // The table name is put straight into the text, so it must be a fixed name, never user
             // input.
-            command.CommandText = string.Format(commandText, (object)table);
+            command.CommandText = string.Format(commandText, table);
             return command;
         }
 
         private static SQLiteConnection CreateAndOpenConnection(string filePath)
         {
-            SQLiteConnection connection = new SQLiteConnection(string.Format("Data Source={0};Version=3;", filePath));
+            SQLiteConnection connection = new SQLiteConnection(string.Format(DataSource, filePath));
             connection.Open();
             return connection;
         }

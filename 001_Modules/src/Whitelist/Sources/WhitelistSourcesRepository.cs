@@ -33,7 +33,7 @@ namespace Modules.Whitelist.Sources
             // ValidateBeforeCreate also checks null; this earlier check throws the same message.
             if (model == null)
             {
-                throw new WhitelistSourcesException("Model is invalid", null, null, null, null);
+                throw new WhitelistSourcesException(WhitelistSourcesException.ModelIsInvalid);
             }
             WhitelistSourcesValidator.ValidateBeforeCreate(model);
             using (SQLiteConnection connection = CreateAndOpenConnection(Config.WhitelistSourcesConfiguration.FilePath))
@@ -107,7 +107,7 @@ namespace Modules.Whitelist.Sources
         {
             if (model == null)
             {
-                throw new WhitelistSourcesException("Model is invalid", null, null, null, null);
+                throw new WhitelistSourcesException(WhitelistSourcesException.ModelIsInvalid);
             }
             using (SQLiteConnection connection = CreateAndOpenConnection(Config.WhitelistSourcesConfiguration.FilePath))
             {
@@ -138,7 +138,7 @@ namespace Modules.Whitelist.Sources
         {
             if (model == null)
             {
-                throw new WhitelistSourcesException("Model is invalid", null, null, null, null);
+                throw new WhitelistSourcesException(WhitelistSourcesException.ModelIsInvalid);
             }
             using (SQLiteConnection connection = CreateAndOpenConnection(Config.WhitelistSourcesConfiguration.FilePath))
             {
@@ -372,11 +372,11 @@ namespace Modules.Whitelist.Sources
             // database.
             if (!File.Exists(filePath))
             {
-                throw new WhitelistSourcesException("File does not exist", filePath, null, null, null);
+                throw new WhitelistSourcesException(WhitelistSourcesException.FileDoesNotExist, filePath);
             }
-            SQLiteConnection connection = new SQLiteConnection(string.Format("Data Source={0};Version=3;", filePath));
+            SQLiteConnection connection = new SQLiteConnection(string.Format(DataSource, filePath));
             connection.Open();
-            using (SQLiteCommand command = new SQLiteCommand(string.Format("\r\n        SELECT name \r\n        FROM sqlite_master \r\n        WHERE type='table' AND name='{0}';\r\n    ", "whitelist_sources"), connection))
+            using (SQLiteCommand command = new SQLiteCommand(string.Format(SelectNameFromTable, "whitelist_sources"), connection))
             {
                 try
                 {
@@ -384,14 +384,14 @@ namespace Modules.Whitelist.Sources
                     // row is what tells of a missing table.
                     if (command.ExecuteScalar() == null)
                     {
-                        throw new WhitelistSourcesException("Table does not exist", filePath, "whitelist_sources", typeof(WhitelistSourcesRepository).ToString(), null);
+                        throw new WhitelistSourcesException(WhitelistSourcesException.TableDoesNotExist, filePath, "whitelist_sources", typeof(WhitelistSourcesRepository).ToString());
                     }
                 }
                 catch (Exception exception)
                 {
                     // The opened connection is disposed before the exception leaves.
                     connection.Dispose();
-                    throw new WhitelistSourcesException("Table does not exist", filePath, "whitelist_sources", typeof(WhitelistSourcesRepository).ToString(), exception);
+                    throw new WhitelistSourcesException(WhitelistSourcesException.TableDoesNotExist, filePath, "whitelist_sources", typeof(WhitelistSourcesRepository).ToString(), exception);
                 }
                 return connection;
             }

@@ -23,7 +23,7 @@ namespace Modules.Whitelist.Sources
             // reported.
             if (model == null)
             {
-                throw new WhitelistSourcesException("Model is invalid");
+                throw new WhitelistSourcesException(WhitelistSourcesException.ModelIsInvalid);
             }
 
             if (!ValidateName(model.Name))

@@ -82,7 +82,7 @@ namespace Modules.Blacklist.IPv4
         public static bool MigrateTable(string filePath)
         {
             // The file must exist first, since ValidateTable opens it.
-            _ = CreateDbFileIfNotExist(filePath);
+            CreateDbFileIfNotExist(filePath);
             // Makes migration repeatable: an existing table is left untouched.
             if (ValidateTable(filePath))
             {
@@ -93,7 +93,7 @@ namespace Modules.Blacklist.IPv4
             using SQLiteCommand command = CreateCommand(connection, CreateTable);
             // The CREATE TABLE text has no braces, so formatting it with an empty table name
             // leaves it unchanged.
-            _ = command.ExecuteNonQuery();
+            command.ExecuteNonQuery();
             // Explicit close before the using block disposes the connection.
             connection.Close();
             // Always true; failures surface as exceptions.
@@ -126,7 +126,7 @@ namespace Modules.Blacklist.IPv4
         private static SQLiteConnection CreateAndOpenConnection(string filePath)
         {
             // No existence check happens here, so this also creates the file on first open.
-            SQLiteConnection connection = new SQLiteConnection(string.Format($"{DataSource}", filePath));
+            SQLiteConnection connection = new SQLiteConnection(string.Format(DataSource, filePath));
             // Open failures propagate unwrapped.
             connection.Open();
             // The caller owns and disposes the connection.

@@ -66,7 +66,7 @@ namespace Modules.Blacklist.IPv6
 
             // Checks afterwards because opening can succeed without the file appearing at the
             // given path.
-            if (File.Exists(filePath) == false)
+            if (!File.Exists(filePath))
             {
                 throw new BlacklistIPv6Exception(BlacklistIPv6Exception.FileWasNotCreated, filePath);
             }

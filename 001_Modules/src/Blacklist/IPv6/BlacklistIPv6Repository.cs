@@ -123,7 +123,7 @@ namespace Modules.Blacklist.IPv6
             {
                 // Any failure during the insert, such as a constraint violation, is reported only
                 // as a generic BlacklistIPv6Exception and the cause is dropped.
-                _ = command.ExecuteNonQuery();
+                command.ExecuteNonQuery();
                 // LastInsertRowId belongs to this connection, so it must be read on the same
                 // connection right after the insert.
                 model.SetCreatedId(connection.LastInsertRowId);
@@ -252,7 +252,7 @@ namespace Modules.Blacklist.IPv6
                         parameter.Value = ip.Trim();
                         // Each REPLACE is counted, even when it overwrote an existing row instead
                         // of adding one.
-                        _ = command.ExecuteNonQuery();
+                        command.ExecuteNonQuery();
                         total++;
                     }
                 }
@@ -282,8 +282,7 @@ namespace Modules.Blacklist.IPv6
             using (SQLiteConnection connection = CreateAndOpenConnection(Config.BlacklistIPv6Configuration.FilePath))
             using (SQLiteCommand command = new SQLiteCommand("SELECT * FROM blacklist_ipv6 WHERE id = @id", connection))
             {
-                // The discard only drops the returned parameter object.
-                _ = command.Parameters.AddWithValue("@id", id);
+                command.Parameters.AddWithValue("@id", id);
                 using SQLiteDataReader reader = command.ExecuteReader();
                 // Null means no row has this ID; only the first row is read.
                 return !reader.Read() ? null : CreateModelFromReader(reader);
@@ -1030,13 +1029,11 @@ namespace Modules.Blacklist.IPv6
                 throw new BlacklistIPv6Exception("File does not exist.");
             }
 
-            // string.Format over an interpolated string whose result already contains no holes
-            // beyond {0}, so only the file path is inserted.
-            SQLiteConnection connection = new SQLiteConnection(string.Format($"{DataSource}", filePath));
+            SQLiteConnection connection = new SQLiteConnection(string.Format(DataSource, filePath));
             // The caller owns the open connection and must dispose it.
             connection.Open();
 
-            using SQLiteCommand command = new SQLiteCommand(string.Format($"{SelectNameFromTable}", "blacklist_ipv6"), connection);
+            using SQLiteCommand command = new SQLiteCommand(string.Format(SelectNameFromTable, "blacklist_ipv6"), connection);
             // A query that returns no row means no such table.
             try
             {

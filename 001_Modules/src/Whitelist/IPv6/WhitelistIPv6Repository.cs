@@ -85,7 +85,7 @@ namespace Modules.Whitelist.IPv6
             {
                 // There is no ORDER BY, so SQLite decides the row order across pages. A row could
                 // move between pages if the table changes while someone is paging.
-                using (var command = new SQLiteCommand($"SELECT * FROM whitelist_ipv6 WHERE whitelist_source_id = @whitelist_source_id LIMIT @limit OFFSET @offset", connection))
+                using (var command = new SQLiteCommand("SELECT * FROM whitelist_ipv6 WHERE whitelist_source_id = @whitelist_source_id LIMIT @limit OFFSET @offset", connection))
                 {
                     command.Parameters.AddWithValue("@whitelist_source_id", whitelistSourceId);
                     command.Parameters.AddWithValue("@limit", limit);

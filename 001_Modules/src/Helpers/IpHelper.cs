@@ -28,9 +28,9 @@ namespace Modules.Helpers
         /// <returns>True if the IP address is a valid IPv6 address; otherwise, false.</returns>
         public static bool ValidateIPv6(string ipAddress)
         {
-            var parsedAddress = IPAddress.TryParse(ipAddress, out var address);
+            var isParsed = IPAddress.TryParse(ipAddress, out var address);
             // TryParse accepts IPv4 too, so the address family check is what rejects IPv4.
-            return parsedAddress && address!.AddressFamily == AddressFamily.InterNetworkV6;
+            return isParsed && address.AddressFamily == AddressFamily.InterNetworkV6;
         }
     }
 }

@@ -132,8 +132,8 @@ namespace Modules.Sources
 
         public int GetTotalPages(int limit)
         {
-            int num = Count();
-            return num / limit + ((num % limit > 0) ? 1 : 0);
+            int total = Count();
+            return total / limit + ((total % limit > 0) ? 1 : 0);
         }
 
         public ObservableCollection<BlacklistSourceModel> GetPaginate(int page = 1, int limit = 10)

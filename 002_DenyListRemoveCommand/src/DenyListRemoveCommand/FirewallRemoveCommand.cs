@@ -41,9 +41,7 @@ public class FirewallRemoveCommand
     {
         var ruleName = GenerateRuleName(ruleDirection, ruleProtocol);
 
-        var result = $"/C C:\\Windows\\System32\\netsh.exe {NetshFirewallModuleName} firewall delete rule name=\"{ruleName}\"";
-
-        return result;
+        return $"/C C:\\Windows\\System32\\netsh.exe {NetshFirewallModuleName} firewall delete rule name=\"{ruleName}\"";
     }
 
     /// <summary>

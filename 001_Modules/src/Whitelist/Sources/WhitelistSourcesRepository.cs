@@ -310,10 +310,10 @@ namespace Modules.Whitelist.Sources
         /// <returns></returns>
         public int GetTotalPages(int limit)
         {
-            int num = this.Count();
+            int total = this.Count();
             // Rounds up: 25 rows with limit 10 gives 2 + 1 = 3 pages. A limit of 0 throws
             // DivideByZeroException.
-            return num / limit + ((num % limit > 0) ? 1 : 0);
+            return total / limit + ((total % limit > 0) ? 1 : 0);
         }
 
         /// <summary>

@@ -82,14 +82,8 @@ namespace Modules.Whitelist.Sources
         /// <returns></returns>
         private static bool ValidateValue(string value, string sourceType)
         {
-            bool flag;
             // Any type other than "local" fails, even when the file exists.
-            if (sourceType == WhitelistSourceModel.TypeLocal)
-                flag = File.Exists(value);
-            else
-                flag = false;
-
-            return flag;
+            return sourceType == WhitelistSourceModel.TypeLocal && File.Exists(value);
         }
 
         /// <summary>
@@ -114,13 +108,7 @@ namespace Modules.Whitelist.Sources
         /// <returns></returns>
         private static bool ValidateWhitelistGroup(string whitelistGroup)
         {
-            bool flag;
-            if (whitelistGroup == WhitelistSourceModel.GroupDefault)
-                flag = true;
-            else
-                flag = false;
-
-            return flag;
+            return whitelistGroup == WhitelistSourceModel.GroupDefault;
         }
 
         /// <summary>
@@ -130,13 +118,7 @@ namespace Modules.Whitelist.Sources
         /// <returns></returns>
         private static bool ValidateSourceType(string sourceType)
         {
-            bool flag;
-            if (sourceType == WhitelistSourceModel.TypeLocal)
-                flag = true;
-            else
-                flag = false;
-
-            return flag;
+            return sourceType == WhitelistSourceModel.TypeLocal;
         }
 
         /// <summary>

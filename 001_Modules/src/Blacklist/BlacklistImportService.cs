@@ -2,6 +2,7 @@ using Modules.Blacklist.Interfaces;
 using Modules.Database;
 using Modules.Sources;
 using Modules.Sources.Interfaces;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -20,12 +21,12 @@ namespace Modules.Blacklist
         private readonly IBlacklistIPv6Repository _ipv6Repository;
 
         public BlacklistImportService(
-            IBlacklistIPv4Repository iPv4Repository,
+            IBlacklistIPv4Repository ipv4Repository,
             IBlacklistIPv6Repository ipv6Repository,
             IBlacklistDownloader downloader
         )
         {
-            _ipv4Repository = iPv4Repository;
+            _ipv4Repository = ipv4Repository;
             _ipv6Repository = ipv6Repository;
             _downloader = downloader;
         }
@@ -102,28 +103,28 @@ namespace Modules.Blacklist
             return _ipv6Repository.BulkCreate(lines, model.Id);
         }
 
-        public System.Collections.Generic.List<System.Collections.Generic.Dictionary<BlacklistSourceModel, int>> ImportIPv4FromBlacklistSourceCollection(
-            System.Collections.Generic.IEnumerable<BlacklistSourceModel> collection
+        public List<Dictionary<BlacklistSourceModel, int>> ImportIPv4FromBlacklistSourceCollection(
+            IEnumerable<BlacklistSourceModel> collection
         )
         {
             // One single-entry dictionary per source, in input order; an exception from any source
             // stops the rest, and sources already imported stay replaced.
             return collection.Select(model =>
             {
-                return new System.Collections.Generic.Dictionary<BlacklistSourceModel, int>
+                return new Dictionary<BlacklistSourceModel, int>
                 {
                     { model, ImportIpv4FromBlacklistSource(model) }
                 };
             }).ToList();
         }
 
-        public System.Collections.Generic.List<System.Collections.Generic.Dictionary<BlacklistSourceModel, int>> ImportIPv6FromBlacklistSourceCollection(
-            System.Collections.Generic.IEnumerable<BlacklistSourceModel> collection
+        public List<Dictionary<BlacklistSourceModel, int>> ImportIPv6FromBlacklistSourceCollection(
+            IEnumerable<BlacklistSourceModel> collection
         )
         {
             return collection.Select(model =>
             {
-                return new System.Collections.Generic.Dictionary<BlacklistSourceModel, int>
+                return new Dictionary<BlacklistSourceModel, int>
                 {
                     { model, ImportIpv6FromBlacklistSource(model) }
                 };

@@ -12,12 +12,12 @@ public class FirewallRemoveCommand
 {
     private const string DefaultRuleName = "SELRARIA IP-Blacklist";
     private const string NetshFirewallModuleName = "advfirewall";
-    public const string NeshRuleDirectionIn = "IN";
-    public const string NeshRuleDirectionOut = "OUT";
+    public const string NetshRuleDirectionIn = "IN";
+    public const string NetshRuleDirectionOut = "OUT";
 
-    public const string NeshRuleProtoTcp = "TCP";
-    public const string NeshRuleProtoUdp = "UDP";
-    public const string NeshRuleProtoAll = "ALL";
+    public const string NetshRuleProtoTcp = "TCP";
+    public const string NetshRuleProtoUdp = "UDP";
+    public const string NetshRuleProtoAll = "ALL";
 
     // logger
     private readonly Serilog.ILogger _logger;
@@ -60,24 +60,24 @@ public class FirewallRemoveCommand
     /// </summary>
     public static void RemoveAllRules()
     {
-        RemoveRules(NeshRuleDirectionIn, NeshRuleProtoTcp);
-        RemoveRules(NeshRuleDirectionIn, NeshRuleProtoUdp);
-        RemoveRules(NeshRuleDirectionIn, NeshRuleProtoAll);
-        RemoveRules(NeshRuleDirectionOut, NeshRuleProtoTcp);
-        RemoveRules(NeshRuleDirectionOut, NeshRuleProtoUdp);
-        RemoveRules(NeshRuleDirectionOut, NeshRuleProtoAll);
+        RemoveRules(NetshRuleDirectionIn, NetshRuleProtoTcp);
+        RemoveRules(NetshRuleDirectionIn, NetshRuleProtoUdp);
+        RemoveRules(NetshRuleDirectionIn, NetshRuleProtoAll);
+        RemoveRules(NetshRuleDirectionOut, NetshRuleProtoTcp);
+        RemoveRules(NetshRuleDirectionOut, NetshRuleProtoUdp);
+        RemoveRules(NetshRuleDirectionOut, NetshRuleProtoAll);
     }
 
     private static void RemoveRules(string ruleDirection, string ruleProtocol)
     {
         // Only the declared constants are accepted, so no caller-supplied text reaches the cmd.exe
         // command line.
-        if (ruleDirection != NeshRuleDirectionIn && ruleDirection != NeshRuleDirectionOut)
+        if (ruleDirection != NetshRuleDirectionIn && ruleDirection != NetshRuleDirectionOut)
         {
             throw new ArgumentException("Invalid ruleDirection");
         }
 
-        if (ruleProtocol != NeshRuleProtoTcp && ruleProtocol != NeshRuleProtoUdp && ruleProtocol != NeshRuleProtoAll)
+        if (ruleProtocol != NetshRuleProtoTcp && ruleProtocol != NetshRuleProtoUdp && ruleProtocol != NetshRuleProtoAll)
         {
             throw new ArgumentException("Invalid ruleProtocol");
         }

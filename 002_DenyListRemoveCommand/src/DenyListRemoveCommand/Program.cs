@@ -34,7 +34,7 @@ internal static class Program
     {
         // With a daily rolling interval, Serilog inserts the date before the extension, so each
         // day writes a separate file under LocalApplicationData/Logs.
-        var logFilePath = System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+        var logFilePath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
         Log.Logger =
             new LoggerConfiguration()

@@ -309,7 +309,7 @@ public class BlacklistIPv4Repository : IBlacklistIPv4Repository
                         foreach (var ip in ips)
                         {
                             // Lines starting with "#" are comments in a feed; they pass validation
-                            // at 331 but are never stored or counted in savedCount. Untrimmed
+                            // above but are never stored or counted in savedCount. Untrimmed
                             // input is checked for "#", trimmed input is stored.
                             if (!ip.StartsWith("#"))
                             {

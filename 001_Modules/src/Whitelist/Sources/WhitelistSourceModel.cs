@@ -61,7 +61,7 @@ namespace Modules.Whitelist.Sources
         public WhitelistSourceModel(string name, string value, string description, string whitelistGroup, string sourceType, string tags, bool enabled)
         {
             // Arguments are stored as given, with no null checks; nulls reach
-            // ValidateBeforeCreate, where null tags throw a NullReferenceException when split.
+            // ValidateBeforeCreate, which refuses them.
             Name = name;
             Value = value;
             Description = description;
